@@ -66,13 +66,13 @@ namespace FarPoint.Win.Spread
     {
         readonly IXLWorksheet _sheet;
 
-        public SheetView(IXLWorksheet sheet)
+        internal SheetView(IXLWorksheet sheet)
         {
             _sheet = sheet;
             Cells = new Cells(sheet);
         }
 
-        public string SheetName { get { return _sheet.Name; } }
+        internal string SheetName { get { return _sheet.Name; } }
 
         public Cells Cells { get; }
 
@@ -107,7 +107,7 @@ namespace FarPoint.Win.Spread
     /// </summary>
     public class Axis
     {
-        public Axis(int count)
+        internal Axis(int count)
         {
             Count = count;
         }
@@ -119,7 +119,7 @@ namespace FarPoint.Win.Spread
     {
         readonly IXLWorksheet _sheet;
 
-        public Cells(IXLWorksheet sheet)
+        internal Cells(IXLWorksheet sheet)
         {
             _sheet = sheet;
         }
@@ -150,7 +150,7 @@ namespace FarPoint.Win.Spread
     {
         readonly IXLCell _cell;
 
-        public Cell(IXLCell cell)
+        internal Cell(IXLCell cell)
         {
             _cell = cell;
         }
@@ -204,7 +204,7 @@ namespace FarPoint.Win.Spread
 
     public class Row
     {
-        public Row(int index)
+        internal Row(int index)
         {
             Index = index;
         }
