@@ -27,6 +27,11 @@ namespace BridgeEngine
         #region
         private void drawStrandTable(VDraw vdraw, int beamType)
         {
+            // With no debonded-strand groups there is no table to draw.
+            if (_prjData.DebondedStrandDataList.Count == 0)
+            {
+                return;
+            }
             // Strand mark table
             string filePath = "assets/VDML/U" + beamType.ToString() + "/u" + beamType.ToString() + "_strand_mark.vdml";
             string blkName = Path.GetFileNameWithoutExtension(filePath);
@@ -81,9 +86,8 @@ namespace BridgeEngine
                 if(fig_debondLength is vdText && fig_strandMark is vdText)
                 {
                     vdText text = fig_debondLength as vdText;
-                    // Index 0 is read without a count check, so an empty DebondedStrandDataList
-                    // throws here. The first row reuses the template text itself, and only the
-                    // later rows are clones.
+                    // The first row reuses the template text itself, and only the later rows are
+                    // clones.
                     int no = _prjData.DebondedStrandDataList[0].DebondedLength;                    
                     string str = no.ToString();
                     // A debonded length of zero is shown as text rather than as the number 0.
@@ -346,10 +350,10 @@ namespace BridgeEngine
                                     num += 1;
                                 }
                             }
-                            vdraw.EndBlock();
                         }
                     }
                 }
+                vdraw.EndBlock();
             }
         }
         #endregion

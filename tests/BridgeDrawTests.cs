@@ -115,6 +115,11 @@ namespace BridgeEngine.Tests
             Assert.All(verticals, l => Assert.Equal((-1000.0, 250.0), (System.Math.Min(l.StartPoint.y, l.EndPoint.y), System.Math.Max(l.StartPoint.y, l.EndPoint.y))));
             Assert.Equal(new[] { -250.0, -500.0, -750.0, -1000.0 },
                 table.Entities.OfType<vdLine>().Where(l => l.Label == "line_horizontal").Select(l => l.StartPoint.y).ToArray());
+
+            // With no groups there is no table, and the rest is still drawn.
+            BridgeDraw noGroups = Regen(Project("standard"));
+            Assert.Null(Inserted(noGroups, "u1_strand_mark"));
+            Assert.NotNull(Inserted(noGroups, "notes"));
         }
 
         [Fact]
