@@ -139,11 +139,11 @@ namespace BridgeEngine
                 }
                 if (fig_strandNo is vdText)
                 {
-                    vdText strandMarkText = fig_strandNo as vdText;
+                    vdText strandNoText = fig_strandNo as vdText;
                     string str;
                     int no = _prjData.DebondedStrandDataList[0].StrandDataList.Count;
                     str = no.ToString();
-                    strandMarkText.TextString = str;
+                    strandNoText.TextString = str;
                     for (int i = 1; i <= _prjData.DebondedStrandDataList.Count; i++)
                     {
                         if (i == _prjData.DebondedStrandDataList.Count)
@@ -157,7 +157,7 @@ namespace BridgeEngine
                             no = _prjData.DebondedStrandDataList[i].StrandDataList.Count;
                             str = no.ToString();
                         }
-                        vdText v = strandMarkText.Clone(VdDoc) as vdText;
+                        vdText v = strandNoText.Clone(VdDoc) as vdText;
                         double dis = height * i;
                         v.InsertionPoint.y = v.InsertionPoint.y - dis;
                         v.TextString = str;
@@ -341,10 +341,10 @@ namespace BridgeEngine
                                         // Continuation lines stay under the same number.
                                         if (j == 0)
                                         {
-                                            vdText copyText1 = numberText.Clone(VdDoc) as vdText;
-                                            copyText1.InsertionPoint = no_insertPoint - new gPoint(0, height);
-                                            copyText1.TextString = (i + 1).ToString() + ".";
-                                            vdraw.AddFigure(copyText1);
+                                            vdText copyNumberText = numberText.Clone(VdDoc) as vdText;
+                                            copyNumberText.InsertionPoint = no_insertPoint - new gPoint(0, height);
+                                            copyNumberText.TextString = (i + 1).ToString() + ".";
+                                            vdraw.AddFigure(copyNumberText);
                                         }
                                     }
                                     num += 1;
