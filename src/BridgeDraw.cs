@@ -205,7 +205,7 @@ namespace BridgeEngine
                         vdFigure fig_L = VDraw.GetVdFigureBlock(blk_L, "text");
                         if (fig_L != null && fig_L is vdText)
                         {
-                            ((fig_L as vdText)).TextString = i.ToString();
+                            (fig_L as vdText).TextString = i.ToString();
                         }
                     }
                 }
